@@ -14,10 +14,15 @@ public class GameInitiator : MonoBehaviour
 
     private List<YJPanel> panels = new List<YJPanel>();
     /// <summary>
-    /// This must match the number of Init*Panel calls made in InitPanel, which is 2. Otherwise the
-    /// all-initialised shortcut never fires.
+    /// This must match the number of Init*Panel calls made in InitPanel, which is 2, or 3 for the letter
+    /// game. Otherwise the all-initialised shortcut never fires.
     /// </summary>
     private int panelCount = 2;
+
+    /// <summary>
+    /// Set by the scene: the letter game's panels instead of the tracing app's.
+    /// </summary>
+    public bool letters;
 
     private DataStore store;
     // Use this for initialization
@@ -66,7 +71,16 @@ public class GameInitiator : MonoBehaviour
 
     void InitPanel()
     {
+        panelCount = letters ? 3 : panelCount;
         progressPerPanel = 1 / (float)panelCount;
+
+        if (letters)
+        {
+            InitChapterSelection();
+            InitLevelSelection();
+            InitPlayPanel();
+            return;
+        }
 
         InitSelectionTablePanel();
         InitDrawPanel();

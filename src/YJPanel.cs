@@ -30,7 +30,7 @@ public abstract class YJPanel : YJBehaviour
         yield break;
     }
 
-    public virtual void SetButtonCallback(string childName, Action<object> cb, object args)
+    public virtual void SetButtonCallback(string childName, Action<object> cb, object args = null)
     {
         Transform chd = this.transform.Find(childName);
         if (chd == null)

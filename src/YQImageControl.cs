@@ -63,13 +63,13 @@ public class YQImageControl : MonoBehaviour {
 				// the 0.3 bound.
 				float  scale= -1.0f/3;
 
-				Vector3 oldScale = myImage.localScale;
-				Vector3 newScale = new Vector3(oldScale.x+scale, oldScale.y+scale, oldScale.z);
+				Vector3 oldKeyScale = myImage.localScale;
+				Vector3 newKeyScale = new Vector3(oldKeyScale.x+scale, oldKeyScale.y+scale, oldKeyScale.z);
 				// Applied only when every axis stays strictly between 0.3 and maxSize. z never
 				// changes, so it must already lie in that range.
-				if(newScale.x>0.3f && newScale.y>0.3f && newScale.z>0.3f && newScale.x<maxSize && newScale.y<maxSize && newScale.z<maxSize)
+				if(newKeyScale.x>0.3f && newKeyScale.y>0.3f && newKeyScale.z>0.3f && newKeyScale.x<maxSize && newKeyScale.y<maxSize && newKeyScale.z<maxSize)
 				{
-					myImage.localScale = newScale; 
+					myImage.localScale = newKeyScale; 
 				}
 
 			}      
@@ -155,7 +155,7 @@ public class YQImageControl : MonoBehaviour {
         // The angle delta is multiplied by 5, so a 2-degree change turns the image 10 degrees.
         float angle = newTouchAngle-oldTouchAngle;
         logStr=angle.ToString();
-		myImage.Rotate(Vector3.back* angle * 5, Space.World);
+		myImage.Rotate(Vector3.back* angle * 5, UnityEngine.Space.World);
 		oldTouch1 = newTouch1; 
 		oldTouch2 = newTouch2;  
 		oldTouchAngle=newTouchAngle;
