@@ -122,9 +122,19 @@ public class Player
 
     static void Show(Transform t, int depth)
     {
-        if (!t.gameObject.activeInHierarchy) return;
+        if (!t.gameObject.activeInHierarchy || Clipped(t)) return;
         Engine.Write(new string(' ', depth * 2) + t.name + Describe(t));
         foreach (Transform c in t) Show(c, depth + 1);
+    }
+
+    /// <summary>A page of a scroll view's content that lies outside the view, as its mask hides it.</summary>
+    static bool Clipped(Transform t)
+    {
+        var view = t.parent == null || t.parent.parent == null ? null : t.parent.parent.GetComponent<ScrollRect>();
+        if (view == null || view.content != t.parent || !(t is RectTransform)) return false;
+        Vector3 d = t.position - view.transform.position;
+        Vector2 size = ((RectTransform)t).sizeDelta, viewSize = ((RectTransform)view.transform).sizeDelta;
+        return Mathf.Abs(d.x) >= (size.x + viewSize.x) / 2 - 1 || Mathf.Abs(d.y) >= (size.y + viewSize.y) / 2 - 1;
     }
 
     static string Describe(Transform t)

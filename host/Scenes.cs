@@ -4,18 +4,58 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 public static class Scenes
 {
-    public static readonly string[] Programs = { "draw", "letters" };
+    public static readonly string[] Programs = { "draw", "letters", "edges", "affine", "recognition", "webcam", "tween-ui", "tween-rigidbody" };
 
-    public static string First(string program) { return "boot"; }
+    /// <summary>The two games start at the boot scene; each engine script's program at its own scene.</summary>
+    public static string First(string program) { return program == "draw" || program == "letters" ? "boot" : program; }
 
     public static void Register(string program)
     {
         Engine.RegisterScene("boot", () => Make<GotoScene>("GotoScene", g => g.sceneName = "loading"));
         Engine.RegisterScene("loading", BuildLoading);
         Engine.RegisterScene("game", () => BuildGame(program == "letters"));
+        // One scene per engine script that nothing else places: the objects it expects, as the scene files set them.
+        Engine.RegisterScene("edges", () => Make<EdgesDetection>("EdgesDetection", e => e.plane = Plane()));
+        Engine.RegisterScene("affine", () => Make<ImageAffineCorrection>("ImageAffineCorrection", a => a.plane = Plane()));
+        Engine.RegisterScene("recognition", () => Make<LettersRecongnition>("LettersRecongnition", r => { }));
+        Engine.RegisterScene("webcam", () =>
+        {
+            var canvas = Ui("Canvas", null, 1080, 1920);
+            Make<WebCam>("WebCam", w =>
+            {
+                w.resultText = Ui("Result", canvas, 1000, 100, 0, 800).AddComponent<Text>();
+                w.webcamImage = Ui("WebcamImage", canvas, 1080, 810).AddComponent<RawImage>();
+            });
+        });
+        Engine.RegisterScene("tween-ui", () =>
+        {
+            var button = Ui("Button", Ui("Canvas", null, 1080, 1920), 160, 30);
+            button.AddComponent<Image>();
+            button.AddComponent<Button>();
+            Make<UIExampleCS>("UIExampleCS", u => u.button = (RectTransform)button.transform);
+        });
+        Engine.RegisterScene("tween-rigidbody", () =>
+        {
+            new GameObject("Sphere1", typeof(MeshRenderer));
+            Make<TestingRigidbodyCS>("TestingRigidbodyCS", t => { });
+        });
+    }
+
+    static GameObject Plane() { return new GameObject("Plane", typeof(MeshRenderer)); }
+
+    /// <summary>A UI object (RectTransform) of the given size and place under parent.</summary>
+    static GameObject Ui(string name, GameObject parent, float w, float h, float x = 0, float y = 0)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        var rt = (RectTransform)go.transform;
+        if (parent != null) rt.SetParent(parent.transform, false);
+        rt.sizeDelta = new Vector2(w, h);
+        rt.anchoredPosition = new Vector2(x, y);
+        return go;
     }
 
     /// <summary>The loading screen and the objects that live on across scenes.</summary>

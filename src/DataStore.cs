@@ -36,7 +36,7 @@ public class DataStore : MonoBehaviour
 
     /// <summary>
     /// Reads a chapter and prepares each level. Missing picture and sound paths default to the English
-    /// word (Pictures/Words/cat, cat, cat_ch), and RandomExcercises 0 means all exercises.
+    /// word (Pictures/Words/cat, cat, cat_ch), WrongLimit 0 means 3 and RandomExcercises 0 means all exercises.
     /// </summary>
     private Chapter Load(string path)
     {
@@ -48,6 +48,7 @@ public class DataStore : MonoBehaviour
                 ex.PicPath = ex.PicPath ?? "Pictures/Words/" + ex.En;
                 ex.EnSound = ex.EnSound ?? ex.En;
                 ex.ChSound = ex.ChSound ?? ex.En + "_ch";
+                ex.WrongLimit = ex.WrongLimit == 0 ? 3 : ex.WrongLimit;
                 ex.CalculateScore();
             }
             level.TotalExercises = level.Exercises.Count;
