@@ -33,8 +33,8 @@ public abstract class YJRpcHandler
         string str = Json.Serialize(json);
         byte[] content = YJStringHelper.StringToBytes(str);
 
-        // The header carries str.Length, the character count of the JSON text.
-        byte[] head = YJStringHelper.IntToBytes(str.Length);
+        // The header carries the byte count of the UTF-8 content, which the receiver reads.
+        byte[] head = YJStringHelper.IntToBytes(content.Length);
         byte[] output = YJStringHelper.ConcatByteArray(head, content);
 
         YJNetManager.Instance.SendTcp(output);

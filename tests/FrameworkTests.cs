@@ -14,7 +14,6 @@ using UnityEngine.UI;
 using VoxelBusters.Utility;
 using Xunit;
 
-/// <summary>Framework pieces for callers (jobs 24-26), on objects built here.</summary>
 public class FrameworkTests : IDisposable
 {
     public FrameworkTests() { Engine.Reset(); }
@@ -37,7 +36,7 @@ public class FrameworkTests : IDisposable
 
     [Flags] enum F { A = 1, B = 2 }
 
-    /// <summary>The object at path (UI objects, made where missing), given the components.</summary>
+    // the object at path, UI objects made where missing
     static GameObject Ui(string path, params Type[] comps)
     {
         Transform t = null;
@@ -71,10 +70,9 @@ public class FrameworkTests : IDisposable
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
-        var net = YJNetManager.Instance;
-        net.host = "127.0.0.1";
-        net.port = ((IPEndPoint)l.LocalEndpoint).Port;
-        net.RpcHandler = h;
+        YJNetManager.Instance.host = "127.0.0.1";
+        YJNetManager.Instance.port = ((IPEndPoint)l.LocalEndpoint).Port;
+        YJNetManager.Instance.RpcHandler = h;
         return l;
     }
 
@@ -102,8 +100,7 @@ public class FrameworkTests : IDisposable
     public void RpcCallsGoOutFramedAndServerFramesReachTheHandler()
     {
         var tips = Tips();
-        var h = new Rpc();
-        var l = Listen(h);
+        Rpc h = new Rpc(); var l = Listen(h);
         try
         {
             h.Call(7, "你好", 3);
@@ -124,17 +121,12 @@ public class FrameworkTests : IDisposable
     [Fact]
     public void NetFaultsReachOnNetErrorAndFramesMayArriveInPieces()
     {
-        var dead = new TcpListener(IPAddress.Loopback, 0);
-        dead.Start();
-        int deadPort = ((IPEndPoint)dead.LocalEndpoint).Port;
-        dead.Stop();
-        var h = new Rpc();
-        var l = Listen(h);
+        Rpc h = new Rpc(); var l = Listen(h);
         var net = YJNetManager.Instance;
         int port = net.port;
         try
         {
-            net.port = deadPort;
+            net.port = 1; // nothing listens there
             h.Call(1);
             Assert.Equal(new[] { "ConnectFailed" }, h.Seen);
             net.port = port;
@@ -190,9 +182,8 @@ public class FrameworkTests : IDisposable
     [Fact]
     public void PanelHelpersDriveTheirChildren()
     {
-        Ui("Root/P/A", typeof(Button));
-        Ui("Root/P/B", typeof(Toggle));
-        Ui("Root/P/T", typeof(Text));
+        Ui("Root/P/A", typeof(Button)); Ui("Root/P/B", typeof(Toggle));
+        var text = Ui("Root/P/T", typeof(Text)).GetComponent<Text>();
         var p = Ui("Root/P").AddComponent<Panel>();
         var got = new List<object>();
         p.SetButtonCallback("A", got.Add, "old");
@@ -203,9 +194,8 @@ public class FrameworkTests : IDisposable
         Player.Click("Root/P/A");
         Assert.Equal(new object[] { "new x", "on" }, got);
         p.SetText("T", "hi");
-        Assert.Equal("hi", p.GetChild("T").GetComponent<Text>().text);
         p.ActiveChildren(false, "T", "nope");
-        Assert.False(p.GetChild("T").gameObject.activeSelf);
+        Assert.Equal("hi False", text.text + " " + text.gameObject.activeSelf);
         Assert.Equal(0, Engine.ErrorCount);
         p.SetText("nope", "x");
         p.SetButtonCallback("nope", got.Add);
@@ -274,11 +264,7 @@ public class FrameworkTests : IDisposable
         Assert.Equal("{\"video\":[{\"name\":1496318400,\"shareUrl\":\"nil\"},{\"name\":\"视频 \\\"2\\\"\\n\",\"shareUrl\":\"nil\"}],"
             + "\"misc\":[7,-1.25,false,{}]}", text);
         string file = Path.GetTempFileName();
-        try
-        {
-            list.SaveToCompressedFile(file);
-            Assert.Equal(text, JSONNode.LoadFromCompressedFile(file).ToString());
-        }
+        try { list.SaveToCompressedFile(file); Assert.Equal(text, JSONNode.LoadFromCompressedFile(file).ToString()); }
         finally { File.Delete(file); }
         var parsed = JSON.Parse(text);
         Assert.Equal("视频 \"2\"\n", (string)parsed["video"][1]["name"]);
@@ -292,12 +278,11 @@ public class FrameworkTests : IDisposable
         Assert.Null(JSON.Parse(" \n"));
         foreach (var bad in new[] { "{\"a\":}", "[1,2] x", "{\"a\" 1}", "[\"open" })
             Assert.Throws<FormatException>(() => JSON.Parse(bad));
-        var n = JSON.Parse(" { \"s\" : \"\\u0041\\t\" , \"n\" : -2.5 , \"s\" : \"B\\\\\" } ");
-        Assert.Equal(2, n.Count);
-        Assert.Equal(-2.5f, n["n"].AsFloat);
-        Assert.Equal("{\"s\":\"B\\\\\",\"n\":-2.5}", n.ToString());
+        // a repeated key replaces the value in its place
+        var n = JSON.Parse(" { \"s\" : \"\\u0041\\t\\\\\" , \"n\" : 1 , \"n\" : -2.5 } ");
+        Assert.True(n["s"] == "A\t\\");
+        Assert.Equal("{\"s\":\"A\\t\\\\\",\"n\":-2.5}", n.ToString());
         Assert.True(n["missing"] == null);
-        Assert.True(n["s"] == "B\\");
         n["deep"]["er"] = "1";
         Assert.Equal(1, n["deep"]["er"].AsInt);
     }
@@ -334,8 +319,8 @@ public class FrameworkTests : IDisposable
         Assert.Equal(new byte[] { 0xF0, 1, 2, 0x0F }, data);
         YJEncryptionHelper.EnDecrypt(ref data);
         Assert.Equal(new byte[] { 0x0F, 1, 2, 0xF0 }, data);
-        var empty = new byte[0];
-        YJEncryptionHelper.EnDecrypt(ref empty);
+        data = new byte[0];
+        YJEncryptionHelper.EnDecrypt(ref data);
 
         Assert.Equal(270f, YJMathHelper.Angle(new Vector2(1, 0), new Vector2(0, 1)), 3);
         Assert.Equal(90f, YJMathHelper.Angle(new Vector2(1, 0), new Vector2(0, -1)), 3);
