@@ -92,7 +92,12 @@ public class Player
     {
         GameObject go = null;
         try { go = Find(path); }
-        catch (ArgumentException) { GUI.Click(path); return; }
+        catch (ArgumentException)
+        {
+            Engine.Write("no active object " + path + ": clicking the GUI button " + path);
+            GUI.Click(path);
+            return;
+        }
         for (var t = go.transform; t != null; t = t.parent)
         {
             var handlers = t.GetComponents<IPointerClickHandler>();

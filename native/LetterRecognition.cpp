@@ -4,8 +4,10 @@
 #include <opencv2/core.hpp>
 #include <opencv2/imgproc.hpp>
 #include <tesseract/baseapi.h>
+#include <tesseract/resultiterator.h>
 
 #include <algorithm>
+#include <cmath>
 #include <cstdlib>
 #include <cstdint>
 #include <cstring>
@@ -38,7 +40,6 @@ tesseract::TessBaseAPI* tess() {
             g_tessFailed = true;
             return nullptr;
         }
-        api->SetPageSegMode(tesseract::PSM_SINGLE_CHAR);
         api->SetVariable("tessedit_char_whitelist", "ABCDEFGHIJKLMNOPQRSTUVWXYZ");
         g_tess = api;
         // Registered after Init so it runs before Tesseract's own static caches are torn
@@ -51,7 +52,7 @@ tesseract::TessBaseAPI* tess() {
 }
 
 // Turns the card (mask of the filled card shape `shape`, mask of card-coloured pixels `color`)
-// into a black-on-white letter image with a white margin, or an empty Mat if nothing is there.
+// into a tightly cropped black-on-white letter image, or an empty Mat if nothing is there.
 cv::Mat letterImage(const cv::Mat& shape, const cv::Mat& color) {
     // Letter pixels: inside the card but not card-coloured. Erode the shape so the card's
     // own (blurry) outline does not count as ink.
@@ -71,28 +72,52 @@ cv::Mat letterImage(const cv::Mat& shape, const cv::Mat& color) {
     for (int i = 1; i < n; ++i)
         if (stats.at<int>(i, cv::CC_STAT_AREA) * 10 >= largest) keep |= (labels == i);
 
-    // Crop to the ink, scale to a letter height of ~64 px, dark on white, padded.
-    cv::Rect box = cv::boundingRect(keep);
-    cv::Mat glyph = ~keep(box);
-    double s = 64.0 / box.height;
-    cv::resize(glyph, glyph, cv::Size(), s, s, s < 1 ? cv::INTER_AREA : cv::INTER_LINEAR);
-    cv::threshold(glyph, glyph, 127, 255, cv::THRESH_BINARY);
-    cv::copyMakeBorder(glyph, glyph, 24, 24, 24, 24, cv::BORDER_CONSTANT, cv::Scalar(255));
-    return glyph;
+    return ~keep(cv::boundingRect(keep));  // tight crop, dark letter on white
 }
 
-// OCRs one glyph image; returns 1..26 for A..Z, 0 if nothing usable. Caller holds g_mutex.
+// Best whitelisted symbol (by confidence) Tesseract reads in `img`; 0 if none.
+char readSymbol(tesseract::TessBaseAPI* api, const cv::Mat& img, tesseract::PageSegMode psm,
+                float* conf) {
+    api->SetPageSegMode(psm);
+    api->SetImage(img.data, img.cols, img.rows, 1, (int)img.step);
+    api->SetSourceResolution(300);
+    char best = 0;
+    *conf = 0;
+    if (api->Recognize(nullptr) == 0) {
+        std::unique_ptr<tesseract::ResultIterator> it(api->GetIterator());
+        if (it) do {
+            std::unique_ptr<char[]> s(it->GetUTF8Text(tesseract::RIL_SYMBOL));
+            float c = it->Confidence(tesseract::RIL_SYMBOL);
+            if (s && s[0] >= 'A' && s[0] <= 'Z' && !s[1] && c > *conf) { best = s[0]; *conf = c; }
+        } while (it->Next(tesseract::RIL_SYMBOL));
+    }
+    api->Clear();
+    return best;
+}
+
+// OCRs one cropped glyph; returns 1..26 for A..Z, 0 if nothing usable. Tesseract's LSTM
+// model is unsteady on a lone character, so the glyph is read at a few sizes/margins as a
+// single character and as a raw line, and the confidence-weighted vote wins.
 int recognise(const cv::Mat& glyph) {
     tesseract::TessBaseAPI* api = tess();
     if (!api || glyph.empty()) return 0;
-    api->SetImage(glyph.data, glyph.cols, glyph.rows, 1, (int)glyph.step);
-    api->SetSourceResolution(300);
-    std::unique_ptr<char[]> text(api->GetUTF8Text());
-    api->Clear();
-    if (!text) return 0;
-    for (const char* p = text.get(); *p; ++p)
-        if (*p >= 'A' && *p <= 'Z') return *p - 'A' + 1;
-    return 0;
+    float votes[26] = {0};
+    for (int height : {32, 40, 48}) {
+        cv::Mat g;
+        double s = double(height) / glyph.rows;
+        cv::resize(glyph, g, cv::Size(), s, s, s < 1 ? cv::INTER_AREA : cv::INTER_LINEAR);
+        cv::threshold(g, g, 127, 255, cv::THRESH_BINARY);
+        for (int pad : {8, 16}) {
+            cv::Mat img;
+            cv::copyMakeBorder(g, img, pad, pad, pad, pad, cv::BORDER_CONSTANT, cv::Scalar(255));
+            for (auto psm : {tesseract::PSM_SINGLE_CHAR, tesseract::PSM_RAW_LINE}) {
+                float conf;
+                if (char c = readSymbol(api, img, psm, &conf)) votes[c - 'A'] += conf;
+            }
+        }
+    }
+    int best = int(std::max_element(votes, votes + 26) - votes);
+    return votes[best] > 0 ? best + 1 : 0;
 }
 
 }  // namespace
@@ -197,7 +222,16 @@ LR_EXPORT void DetectLetters(void* srcData, int srcWidth, int srcHeight, uint8_t
                 cv::Mat shape = cv::Mat::zeros(r.size(), CV_8U);
                 cv::drawContours(shape, contours, (int)i, cv::Scalar(255), cv::FILLED,
                                  cv::LINE_8, cv::noArray(), 0, -r.tl());
-                int letter = recognise(letterImage(shape, (*masks[c])(r)));
+                cv::Mat color = (*masks[c])(r).clone();
+                // Straighten a tilted card (up to 45 degrees) so the letter is upright.
+                cv::RotatedRect box = cv::minAreaRect(contours[i]);
+                float angle = std::remainder(box.angle, 90.0f);
+                if (std::abs(angle) > 2) {
+                    cv::Mat rot = cv::getRotationMatrix2D(box.center - cv::Point2f(r.tl()), angle, 1);
+                    cv::warpAffine(shape, shape, rot, shape.size(), cv::INTER_NEAREST);
+                    cv::warpAffine(color, color, rot, color.size(), cv::INTER_NEAREST);
+                }
+                int letter = recognise(letterImage(shape, color));
                 if (letter) cards.push_back({r.x + r.width / 2, letter, c + 1});
             }
         }

@@ -31,6 +31,17 @@ public class Session : IDisposable
         return string.Join("\n", Engine.Log.Skip(start));
     }
 
+    /// <summary>Lets the game run until the log shows the text (threads and requests run on the real clock).</summary>
+    public bool WaitFor(string text, int seconds = 40)
+    {
+        for (int i = 0; i < seconds * 2; i++)
+        {
+            if (Engine.Log.Any(l => l.Contains(text))) return true;
+            Player.Run(0.5f);
+        }
+        return false;
+    }
+
     public string Show(string path = null) { return Do(path == null ? "show" : "show " + path); }
 
     public void Dispose()

@@ -140,6 +140,7 @@ namespace UnityEngine
             {
                 var req = (HttpWebRequest)WebRequest.Create(url);
                 req.Timeout = 15000;
+                req.Proxy = null;
                 if (postData != null)
                 {
                     req.Method = "POST";

@@ -297,11 +297,20 @@ namespace UnityEngine.StandIn
                 if (kv.Value <= Time + 1e-5f) { destroyQueue.Remove(kv); DestroyNow(kv.Key); }
         }
 
+        /// <summary>How many times faster than real time the clock may run, so that threads and requests keep up.</summary>
+        public static float Speed = 4;
+
         /// <summary>Runs frames for the given simulated seconds.</summary>
         public static void Run(float seconds)
         {
             int frames = Math.Max(1, (int)Math.Round(seconds / DeltaTime));
-            for (int i = 0; i < frames; i++) Step();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 1; i <= frames; i++)
+            {
+                Step();
+                int ahead = (int)(i * DeltaTime / Speed * 1000 - clock.ElapsedMilliseconds);
+                if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+            }
         }
 
         static bool Runs(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy; }
