@@ -17,19 +17,19 @@ public class EngineScriptTests
 {
     static object Field(object o, string name)
     {
-        return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
     }
 
     static T Get<T>(string path) { return Player.Find(path).GetComponent<T>(); }
 
-    /// <summary>Frames run while the worker thread works in real time, until the condition holds.</summary>
+    // Frames run while the worker thread works in real time, until the condition holds.
     static void Until(Session s, Func<bool> done)
     {
         for (int i = 0; i < 150 && !done(); i++) { s.Player.Execute("wait 0.1"); Thread.Sleep(20); }
         Assert.True(done());
     }
 
-    /// <summary>Ends the session and checks that OnDestroy stopped the script's worker thread.</summary>
+    // Ends the session: OnDestroy stops the script's worker thread.
     static void EndsWorker(Session s, MonoBehaviour script)
     {
         var worker = (Thread)Field(script, "mDetectThread");
@@ -49,7 +49,7 @@ public class EngineScriptTests
     static Color32 Gradient(int x, int y) { return new Color32((byte)(x * 255 / 639), (byte)(y * 255 / 479), 0, 255); }
     static readonly Color32 Red = new Color32(255, 0, 0, 255), Green = new Color32(0, 255, 0, 255);
 
-    /// <summary>A 640x480 camera picture (top row first) with a letter card of each colour, as PNG.</summary>
+    // A 640x480 camera picture with two letter cards, as PNG.
     static string Cards(string dir, string left, Brush leftCard, string right, Brush rightCard)
     {
         Directory.CreateDirectory(dir);

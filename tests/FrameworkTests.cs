@@ -70,17 +70,14 @@ public class FrameworkTests : IDisposable
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
-        YJNetManager.Instance.host = "127.0.0.1";
-        YJNetManager.Instance.port = ((IPEndPoint)l.LocalEndpoint).Port;
-        YJNetManager.Instance.RpcHandler = h;
+        var net = YJNetManager.Instance;
+        net.host = "127.0.0.1";
+        net.port = ((IPEndPoint)l.LocalEndpoint).Port;
+        net.RpcHandler = h;
         return l;
     }
 
-    static byte[] Frame(string json)
-    {
-        var b = Encoding.UTF8.GetBytes(json);
-        return BitConverter.GetBytes(b.Length).Concat(b).ToArray();
-    }
+    static byte[] Frame(string json) { var b = Encoding.UTF8.GetBytes(json); return BitConverter.GetBytes(b.Length).Concat(b).ToArray(); }
 
     static byte[] ReadN(Stream s, int n)
     {
@@ -134,7 +131,7 @@ public class FrameworkTests : IDisposable
             using (var c = l.AcceptTcpClient())
             {
                 Assert.Equal("[1,[]]", Read(c));
-                // an unknown rpcId, then a handler that throws: both still update the server time
+                // unknown rpcId, then a throwing handler: both update the server time
                 var f = Frame("[9,[],1,0]").Concat(Frame("[8,[],2,0]")).ToArray();
                 c.GetStream().Write(f, 0, 16);
                 Until(() => h.Seen.Count == 2);
@@ -142,14 +139,17 @@ public class FrameworkTests : IDisposable
                 Until(() => h.Seen.Count == 3);
             }
             Until(() => h.Seen.Count == 4);
-            // the next call connects again; closing on our side reports nothing
+            // a call connects again; our own Close reports nothing and spares the next connection
             h.Call(2, "x");
             using (var c = l.AcceptTcpClient())
             {
                 Assert.Equal("[2,[\"x\"]]", Read(c));
                 net.Close();
+                h.Call(3);
                 Thread.Sleep(100);
                 Engine.Run(0.1f);
+                h.Call(4);
+                using (var c2 = l.AcceptTcpClient()) Assert.Equal("[3,[]][4,[]]", Read(c2) + Read(c2));
             }
         }
         finally { l.Stop(); }
@@ -235,7 +235,7 @@ public class FrameworkTests : IDisposable
         var tips = Tips();
         BubbleTips.S2CBubbleTips(new List<object>());
         for (int i = 1; i <= 6; i++) tips.Show("t" + i);
-        // the sixth pushes the four newest others up; the oldest stops moving
+        // the sixth moves the four newer ones up; the oldest stays
         Assert.Equal(new float[] { 160, 160, 120, 80, 40, 0 }, Ys(tips));
         Engine.Run(0.75f);
         Assert.InRange(tips.GetComponentsInChildren<Text>()[0].color.a, 0.4f, 0.6f);

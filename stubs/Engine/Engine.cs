@@ -211,7 +211,7 @@ namespace UnityEngine.StandIn
             if (go != null)
             {
                 foreach (var child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-                foreach (var c in go.components.ToArray()) DestroyComponent(c);
+                foreach (var c in go.components.OrderBy(x => x is Transform).ToArray()) DestroyComponent(c);
                 if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
                 go.destroyed = true;
                 objects.Remove(go);
