@@ -20,6 +20,7 @@ public static class Program
         player.Run(3);
         string line;
         while (!player.Quit && (line = Console.ReadLine()) != null) player.Execute(line);
+        Engine.Reset();
         return 0;
     }
 }

@@ -30,7 +30,7 @@ bool g_tessFailed = false;
 // Wraps a caller-owned RGBA buffer without copying.
 cv::Mat wrap(void* data, int w, int h) { return cv::Mat(h, w, CV_8UC4, data); }
 
-// Lazily creates the Tesseract engine (eng, single character, A-Z). Caller holds g_mutex.
+// Lazily creates the Tesseract engine (eng, whitelist A-Z). Caller holds g_mutex.
 tesseract::TessBaseAPI* tess() {
     if (!g_tess && !g_tessFailed) {
         auto api = new tesseract::TessBaseAPI();
@@ -228,8 +228,11 @@ LR_EXPORT void DetectLetters(void* srcData, int srcWidth, int srcHeight, uint8_t
                 float angle = std::remainder(box.angle, 90.0f);
                 if (std::abs(angle) > 2) {
                     cv::Mat rot = cv::getRotationMatrix2D(box.center - cv::Point2f(r.tl()), angle, 1);
-                    cv::warpAffine(shape, shape, rot, shape.size(), cv::INTER_NEAREST);
-                    cv::warpAffine(color, color, rot, color.size(), cv::INTER_NEAREST);
+                    cv::Mat s2, c2;
+                    cv::warpAffine(shape, s2, rot, shape.size(), cv::INTER_NEAREST);
+                    cv::warpAffine(color, c2, rot, color.size(), cv::INTER_NEAREST);
+                    shape = s2;
+                    color = c2;
                 }
                 int letter = recognise(letterImage(shape, color));
                 if (letter) cards.push_back({r.x + r.width / 2, letter, c + 1});

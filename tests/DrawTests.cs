@@ -67,7 +67,7 @@ public class DrawTests
         using (var s = new Session("draw"))
         {
             s.Do("click Bottom/Gallery", "wait 2");
-            Assert.Contains("[device] pick cancelled", string.Join("\n", Engine.Log));
+            Assert.Contains("[device] pick cancelled", string.Join("\n", Engine.LogFrom(0)));
             Assert.Contains("Title text=", s.Show("SelectionTable/Content"));
             var photo = new Texture2D(60, 60);
             photo.SetPixels32(Enumerable.Range(0, 3600).Select(i => i % 60 >= 20 && i % 60 < 40 && i / 60 >= 20 && i / 60 < 40
@@ -117,7 +117,7 @@ public class DrawTests
             s.Do("click DrawContent/Check", "wait 3.2");
             Assert.Contains("FinalImage texture=480x680", s.Show("DrawPanel/Content"));
             s.Do("click FinalPanel/Confirm", "wait 0.5");
-            Assert.Contains("[camera] stop", string.Join("\n", Engine.Log));
+            Assert.Contains("[camera] stop", string.Join("\n", Engine.LogFrom(0)));
             s.Do("click SharePanel/Play", "wait 0.5");
             Assert.Contains("Stop [button]", s.Show("SharePanel"));
             s.Do("click SharePanel/Stop");

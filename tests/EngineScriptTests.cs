@@ -169,7 +169,7 @@ public class EngineScriptTests
     {
         using (var s = new Session("letters"))
         {
-            string log = string.Join("\n", Engine.Log);
+            string log = string.Join("\n", Engine.LogFrom(0));
             Assert.Contains("[scene] boot\n[scene] loading\n[scene] game", log);
             string roots = s.Show();
             Assert.Contains("LoadingPanel\nYQMessageReceiver\nYQAudioManager\n", roots);

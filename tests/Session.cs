@@ -28,7 +28,7 @@ public class Session : IDisposable
     {
         int start = Engine.Log.Count;
         foreach (var c in commands) Player.Execute(c);
-        return string.Join("\n", Engine.Log.Skip(start));
+        return string.Join("\n", Engine.LogFrom(start));
     }
 
     /// <summary>Lets the game run until the log shows the text (threads and requests run on the real clock).</summary>
@@ -36,7 +36,7 @@ public class Session : IDisposable
     {
         for (int i = 0; i < seconds * 2; i++)
         {
-            if (Engine.Log.Any(l => l.Contains(text))) return true;
+            if (Engine.LogFrom(0).Any(l => l.Contains(text))) return true;
             Player.Run(0.5f);
         }
         return false;

@@ -27,6 +27,12 @@ namespace UnityEngine.StandIn
         public static Action OnQuit;
         internal static readonly object LogLock = new object();
 
+        /// <summary>The log from the given line on, copied while worker threads may still write.</summary>
+        public static string[] LogFrom(int start)
+        {
+            lock (LogLock) return Log.Skip(start).ToArray();
+        }
+
         public static void Write(string line)
         {
             lock (LogLock) { Log.Add(line); Console.WriteLine(line); }
