@@ -56,7 +56,7 @@ public class Player
                     Input.SetTouches(Enumerable.Range(0, (parts.Length - 1) / 2)
                         .Select(i => new Vector2(float.Parse(parts[1 + 2 * i]), float.Parse(parts[2 + 2 * i]))).ToArray());
                     break;
-                case "drag": Drag(parts[1], float.Parse(parts[2])); break;
+                case "drag": Drag(parts[1], float.Parse(parts[2]), parts.Length > 3 ? float.Parse(parts[3]) : 0); break;
                 case "slider": Find(parts[1]).GetComponent<Slider>().value = float.Parse(parts[2]); break;
                 case "send": AndroidHost.UnitySendMessage(parts[1], parts[2], Rest(line, 3)); break;
                 case "wait": Run(float.Parse(parts[1])); return;
@@ -111,10 +111,10 @@ public class Player
         Engine.Write("nothing to click at " + path);
     }
 
-    static void Drag(string path, float dx)
+    static void Drag(string path, float dx, float dy)
     {
         var go = Find(path);
-        var data = new PointerEventData(null) { delta = new Vector2(dx, 0) };
+        var data = new PointerEventData(null) { delta = new Vector2(dx, dy) };
         foreach (var h in go.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
         foreach (var h in go.GetComponents<IDragHandler>()) h.OnDrag(data);
         foreach (var h in go.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);

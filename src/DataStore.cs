@@ -36,7 +36,7 @@ public class DataStore : MonoBehaviour
 
     /// <summary>
     /// Reads a chapter and prepares each level. Missing picture and sound paths default to the English
-    /// word (Pictures/Words/cat, cat, cat_ch), WrongLimit 0 means 3 and RandomExcercises 0 means all exercises.
+    /// word (Pictures/Words/cat, cat, cat_ch); WrongLimit 0 means 3, RandomExcercises 0 all exercises.
     /// </summary>
     private Chapter Load(string path)
     {
@@ -105,7 +105,8 @@ public class DataStore : MonoBehaviour
         for (int i = 0; i < passed; i++)
         {
             Level level = chapter.Levels[i];
-            list.AddRange(mode == 0 ? level.EasyTestExercises : mode == 1 ? level.NormalTestExercises : level.HardTestExercises);
+            list.AddRange(mode == 0 ? level.EasyTestExercises
+                : mode == 1 ? level.NormalTestExercises : level.HardTestExercises);
         }
         return list;
     }
