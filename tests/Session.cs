@@ -12,13 +12,14 @@ public class Session : IDisposable
     public readonly Player Player;
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
-    public Session(string program, float startSeconds = 6)
+    public Session(string program, float startSeconds = 6, string prefs = null)
     {
         Settings.Set("persistentDataPath", Path.Combine(Dir, "persistent"));
         Settings.Set("dataPath", Path.Combine(Dir, "data"));
         Settings.Set("playerPrefsFile", Path.Combine(Dir, "prefs.txt"));
         Settings.Set("cameraImage", "");
         Settings.Set("albumImage", "");
+        if (prefs != null) { Directory.CreateDirectory(Dir); File.WriteAllText(Path.Combine(Dir, "prefs.txt"), prefs); }
         Player = new Player(program);
         Player.Run(startSeconds);
     }
