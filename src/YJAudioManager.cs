@@ -15,9 +15,7 @@ public class YJAudioManager : YJManager
         {
             if (instance == null)
             {
-                GameObject go = new GameObject("_YJAudioManager");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<YJAudioManager>();
+                instance = CreateResident<YJAudioManager>("_YJAudioManager");
             }
             return instance;
         }

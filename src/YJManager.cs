@@ -19,4 +19,14 @@ public abstract class YJManager : YJBehaviour
     {
         base.Clear();
     }
+
+    /// <summary>
+    /// Creates a manager on its own object, kept across scene loads.
+    /// </summary>
+    protected static T CreateResident<T>(string name) where T : YJManager
+    {
+        UnityEngine.GameObject go = new UnityEngine.GameObject(name);
+        DontDestroyOnLoad(go);
+        return go.AddComponent<T>();
+    }
 }

@@ -18,9 +18,7 @@ public class YJNetManager : YJManager
         {
             if (instance == null)
             {
-                GameObject go = new GameObject("_YJNetManager");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<YJNetManager>();
+                instance = CreateResident<YJNetManager>("_YJNetManager");
             }
             return instance;
         }

@@ -16,9 +16,7 @@ public class YJScheduleManager : YJManager
         {
             if (instance == null)
             {
-                GameObject go = new GameObject("_YJScheduleManager");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<YJScheduleManager>();
+                instance = CreateResident<YJScheduleManager>("_YJScheduleManager");
             }
             return instance;
         }

@@ -15,9 +15,7 @@ public class YJUIManager : YJManager
         {
             if (instance == null)
             {
-                GameObject go = new GameObject("_YJUIManager");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<YJUIManager>();
+                instance = CreateResident<YJUIManager>("_YJUIManager");
             }
             return instance;
         }

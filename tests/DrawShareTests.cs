@@ -130,12 +130,7 @@ public class DrawShareTests
 
     static bool WaitTip(Session s, string tip)
     {
-        for (int i = 0; i < 60; i++)
-        {
-            if (s.Show("SelectionTable/Content").Contains("ErrorTip text=\"" + tip + "\"")) return true;
-            s.Player.Run(0.5f);
-        }
-        return false;
+        return s.WaitUntil(() => s.Show("SelectionTable/Content").Contains("ErrorTip text=\"" + tip + "\""), 30);
     }
 
     /// <summary>A licence server answering the given strings in PostStream's response format, signed with the key.</summary>
@@ -167,7 +162,7 @@ public class DrawShareTests
             try
             {
                 s.Do("send YQMessageReceiver SetActiveCode {\"code\":\"1\",\"udid\":\"abc\"}");
-                for (int i = 0; i < 40 && s.Show("SelectionTable/Content").Contains("ProcessingPanel"); i++) s.Player.Run(0.5f);
+                s.WaitUntil(() => !s.Show("SelectionTable/Content").Contains("ProcessingPanel"), 20);
                 s.Do("wait 0.5");
                 var shown = s.Show("SelectionTable/Content");
                 Assert.DoesNotContain("ProcessingPanel", shown);

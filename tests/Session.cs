@@ -32,15 +32,21 @@ public class Session : IDisposable
         return string.Join("\n", Engine.LogFrom(start));
     }
 
-    /// <summary>Lets the game run until the log shows the text (threads and requests run on the real clock).</summary>
-    public bool WaitFor(string text, int seconds = 40)
+    /// <summary>Lets the game run until done holds (threads and requests run on the real clock).</summary>
+    public bool WaitUntil(Func<bool> done, int seconds = 40)
     {
         for (int i = 0; i < seconds * 2; i++)
         {
-            if (Engine.LogFrom(0).Any(l => l.Contains(text))) return true;
+            if (done()) return true;
             Player.Run(0.5f);
         }
         return false;
+    }
+
+    /// <summary>Lets the game run until the log shows the text.</summary>
+    public bool WaitFor(string text, int seconds = 40)
+    {
+        return WaitUntil(() => Engine.LogFrom(0).Any(l => l.Contains(text)), seconds);
     }
 
     public string Show(string path = null) { return Do(path == null ? "show" : "show " + path); }

@@ -28,13 +28,14 @@ namespace VoxelBusters.NativePlugins
         public void PickImage(eImageSource source, float scaleFactor, PickImageCompletion onCompletion)
         {
             Engine.Write("[device] pick image from " + source);
-            new GameObject("~PickImage").AddComponent<Picker>().StartCoroutine(Pick(onCompletion));
+            var picker = new GameObject("~PickImage").AddComponent<Picker>();
+            picker.StartCoroutine(Pick(picker.gameObject, onCompletion));
         }
 
-        static IEnumerator Pick(PickImageCompletion onCompletion)
+        static IEnumerator Pick(GameObject picker, PickImageCompletion onCompletion)
         {
             yield return null;
-            Engine.DestroyNow(GameObject.Find("~PickImage"));
+            Engine.DestroyNow(picker);
             string file = Settings.GetPath("albumImage");
             if (file == "" || !File.Exists(file))
             {
