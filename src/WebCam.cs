@@ -41,7 +41,11 @@ public class WebCam : MonoBehaviour {
 
     // Update is called once per frame
     void Update() {
-        
+        if (mTextureData == null && mWebCamTexture != null) {
+            mTextureData = mWebCamTexture.GetPixels32();
+            mTextureWidth = mWebCamTexture.width;
+            mTextureHeight = mWebCamTexture.height;
+        }
     }
 
     void OnDisable() {
@@ -71,6 +75,7 @@ public class WebCam : MonoBehaviour {
             }
             mWebCamTexture = new WebCamTexture(mWebCamName, 640, 480, 25);
             mWebCamTexture.Play();
+            webcamImage.texture = mWebCamTexture;
             mTextureWidth = mWebCamTexture.width;
             mTextureHeight = mWebCamTexture.height;
         }

@@ -132,11 +132,9 @@ public class EngineScriptTests
         var camera = (WebCamTexture)Field(script, "mWebCamTexture");
         Assert.True(camera.isPlaying);
         Assert.Equal(new[] { 640, 480 }, new[] { (int)Field(script, "mTextureWidth"), (int)Field(script, "mTextureHeight") });
-        Assert.Matches("Canvas\n  Result text=\"\".*\n  WebcamImage", s.Show("Canvas"));
-        // A frame handed over (Update leaves it to others) is taken by the worker, which then asks for the next.
-        script.GetType().GetField("mTextureData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(script, camera.GetPixels32());
-        Until(s, () => Field(script, "mTextureData") == null);
-        Assert.True((bool)Field(script, "mDetectCompleted"));
+        Assert.Matches("Canvas\n  Result text=\"\".*\n  WebcamImage.* texture=640x480", s.Show("Canvas"));
+        // Update hands the camera's frames to the worker, which marks each one done.
+        Until(s, () => (bool)Field(script, "mDetectCompleted"));
         EndsWorker(s, script);
     }
 
