@@ -41,11 +41,11 @@ public class BubbleTips : YJPanel {
         }
         texts.Add (tx.rectTransform);
 
-        // Fades out over 1.5 seconds and then leaves the list, while the object stays in the
-        // scene.
+        // Fades out over 1.5 seconds and then leaves the list and the scene.
         LeanTween.textAlpha (tx.rectTransform, 0, SHOW_TIME)
             .setOnComplete(() => {
             texts.Remove(tx.rectTransform);
+            Destroy(go);
         });
     }
 

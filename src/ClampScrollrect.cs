@@ -46,7 +46,7 @@ public class ClampScrollrect : MonoBehaviour, IDragHandler, IScrollHandler, IEnd
 
 	public void OnBeginDrag(PointerEventData eventData)
 	{
-		dragging = false;
+		dragging = true;
 	}
 
 	// 防止底部过高

@@ -992,7 +992,11 @@ public class DrawPanel : YJPanel {
 		}
 
 		// This runs only after the worker thread has set iszipDone. Reading the archive before
-		// then could see a file that is still being written.
+		// then could see a file that is still being written. A failed zip leaves no archive.
+		if (!File.Exists (persistentPath + "/video.zip")) {
+			uploadPanel.gameObject.SetActive (false);
+			yield break;
+		}
 		byte[] bytes = File.ReadAllBytes(persistentPath + "/video.zip"); 
 		Debug.LogWarning("start upload");
 		Debug.LogWarning(string.Format("Bytes length is {0}", bytes.Length));
@@ -1099,9 +1103,10 @@ public class DrawPanel : YJPanel {
 		catch(Exception ex)
 		{
 			Debug.LogWarningFormat("Exception during processing {0}", ex);
+			File.Delete (zipPath);
 		}
-		// The flag is raised even after an exception, so CheckZip always moves on to the upload.
-		// In that case the archive may be partial or missing.
+		// The flag is raised even after an exception, so CheckZip always moves on. In that case
+		// the partial archive is deleted, and CheckZip uploads nothing.
 		iszipDone = true;
 	}
 

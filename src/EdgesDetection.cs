@@ -16,6 +16,8 @@ public class EdgesDetection : MonoBehaviour
 
 	private bool mIsDetect;
 
+	private Texture2D mShownTexture;
+
 	// Use this for initialization
 	void Start ()
 	{
@@ -37,6 +39,7 @@ public class EdgesDetection : MonoBehaviour
 				mTextureWidth = testTexture.width;
 				mTextureHeight = testTexture.height;
 				mTextureData = testTexture.GetPixels32 ();
+				Destroy (testTexture);
 
 				// No flip, Canny thresholds 50 and 80. Edges are drawn green (0,255,0,255) on a
 				// red background (255,0,0,255).
@@ -44,6 +47,8 @@ public class EdgesDetection : MonoBehaviour
 				                               0, 255, 0, 255, 255, 0, 0, 255);
 			} catch (Exception e) {
 				Debug.Log (e.ToString ());
+				// Nothing to show: the flag is cleared here so the next click tries again.
+				mIsDetect = false;
 			}
 		}
 
@@ -52,6 +57,11 @@ public class EdgesDetection : MonoBehaviour
 			tempTexture.SetPixels32 (mTextureData);
 			tempTexture.Apply ();
 
+			// The texture of the previous click is released as this one replaces it.
+			if (mShownTexture != null) {
+				Destroy (mShownTexture);
+			}
+			mShownTexture = tempTexture;
 			plane.transform.GetComponent<Renderer> ().material.mainTexture = tempTexture;
 			// Clear the flag so each click runs the detection only once.
 			mIsDetect = false;

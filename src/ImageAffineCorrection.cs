@@ -94,7 +94,10 @@ public class ImageAffineCorrection : MonoBehaviour
 			Debug.Log ("Bralezo Debug Info 999.");
 			mDetectCompleted = false;
 
-			mTex.SetPixels32 (mShowData);
+			// The lock keeps the worker from writing mShowData while it is copied.
+			lock (mShowData) {
+				mTex.SetPixels32 (mShowData);
+			}
 			mTex.Apply ();
 			plane.transform.GetComponent<Renderer> ().material.mainTexture = mTex;
 		}
@@ -123,6 +126,9 @@ public class ImageAffineCorrection : MonoBehaviour
 		yield return Application.RequestUserAuthorization (UserAuthorization.WebCam);
 		if (Application.HasUserAuthorization (UserAuthorization.WebCam)) {
 			WebCamDevice[] devices = WebCamTexture.devices;
+			if (devices.Length == 0) {
+				yield break;
+			}
 			// Uses the second camera if there is one, else the first.
 			if (devices.Length > 1) {
 				mWebCamName = devices [1].name;
@@ -163,9 +169,11 @@ public class ImageAffineCorrection : MonoBehaviour
 			}
 
 			// OnGUI uploads mShowData once this flag is true.
-			mDetectCompleted = false;
-			AlgorithmInstance.AffineCorrectionImage (ref mTextureData [0], 640, 480, 0, ref mShowData [0], 255, 255, 255, 255);
-			mDetectCompleted = true;
+			lock (mShowData) {
+				mDetectCompleted = false;
+				AlgorithmInstance.AffineCorrectionImage (ref mTextureData [0], 640, 480, 0, ref mShowData [0], 255, 255, 255, 255);
+				mDetectCompleted = true;
+			}
 
 			Thread.Sleep (20);
 			mTextureData = null;

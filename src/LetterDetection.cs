@@ -42,8 +42,7 @@ public class LetterDetection : MonoBehaviour
     Thread mDetectThread;
 
     /// <summary>
-    /// Once EndMobileDetection clears this, nothing sets it back, so a later StartDetection on the
-    /// same instance would let the worker exit at once.
+    /// EndMobileDetection clears this so the worker exits; StartMobileDetection sets it again.
     /// </summary>
     bool mIsDetecting = true;
 
@@ -193,6 +192,7 @@ public class LetterDetection : MonoBehaviour
         myotCorners[6] = 233.0f;
         myotCorners[7] = 474.0f;
 
+        mIsDetecting = true;
         mDetectThread = new Thread(DetectLetters);
         mDetectThread.Start();
 
@@ -200,8 +200,7 @@ public class LetterDetection : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs from OnDestroy too, so StartDetection must have run first, or the thread and texture
-    /// are null.
+    /// Runs from OnDestroy too, where StartDetection may not have run, or the camera not started.
     /// </summary>
     void EndMobileDetection()
     {
@@ -209,9 +208,15 @@ public class LetterDetection : MonoBehaviour
 
         mIsDetecting = false;
 
-        mDetectThread.Abort();
+        if (mDetectThread != null)
+        {
+            mDetectThread.Abort();
+        }
 
-        mWebCamTexture.Stop();
+        if (mWebCamTexture != null)
+        {
+            mWebCamTexture.Stop();
+        }
     }
 
     void OnDestroy()
@@ -230,9 +235,12 @@ public class LetterDetection : MonoBehaviour
         if (Application.HasUserAuthorization(UserAuthorization.WebCam))
         {
             WebCamDevice[] devices = WebCamTexture.devices;
+            if (devices.Length == 0)
+            {
+                yield break;
+            }
 
-            // Prefers the second camera when there is more than one. With no cameras, devices[0]
-            // throws.
+            // Prefers the second camera when there is more than one.
             if (devices.Length > 1)
             {
                 mWebCamName = devices[1].name;
@@ -242,7 +250,7 @@ public class LetterDetection : MonoBehaviour
                 mWebCamName = devices[0].name;
             }
 
-            // Requests 640x480. The worker skips frames of any other size.
+            // Requests 640x480. The worker drops frames of any other size.
             mWebCamTexture = new WebCamTexture(mWebCamName, 640, 480, 25);
 
             mWebCamTexture.Play();
@@ -254,8 +262,8 @@ public class LetterDetection : MonoBehaviour
     }
 
     /// <summary>
-    /// Background loop. It blocks while paused, waits on a missing frame or one of the wrong size,
-    /// and otherwise releases the frame after 200 ms.
+    /// Background loop. It blocks while paused, waits on a missing frame, drops one of the wrong
+    /// size so Update fetches another, and otherwise releases the frame after 200 ms.
     /// </summary>
     void DetectLetters()
     {
@@ -278,6 +286,7 @@ public class LetterDetection : MonoBehaviour
             Debug.Log("Detect1");
             if (mTextureWidth != 640 || mTextureHeight != 480)
             {
+                mTextureData = null;
                 Thread.Sleep(200);
                 continue;
             }

@@ -65,14 +65,16 @@ public class LettersRecongnition : MonoBehaviour {
         GUI.DrawTexture(new Rect(0, 0, mScreenWidth, mScreenHeight), mWebCamTexture, ScaleMode.ScaleToFit);
         List<LetterObject> letters = new List<LetterObject>();
         // Skipped while the worker has cleared the flag around the native call that writes the
-        // buffers.
-        if (mDetectCompleted) {
-            for (int i = 0; i < 64; ++i) {
-                if (mDetectedLetters[i] == 0) {
-                    break;
+        // buffers; the lock keeps that call from starting while they are read.
+        lock (mDetectedLetters) {
+            if (mDetectCompleted) {
+                for (int i = 0; i < 64; ++i) {
+                    if (mDetectedLetters[i] == 0) {
+                        break;
+                    }
+                    LetterObject aLetter = new LetterObject(mDetectedLetters[i], mDetectedColors[i]);
+                    letters.Add(aLetter);
                 }
-                LetterObject aLetter = new LetterObject(mDetectedLetters[i], mDetectedColors[i]);
-                letters.Add(aLetter);
             }
         }
         int letterCount = letters.Count;
@@ -121,6 +123,9 @@ public class LettersRecongnition : MonoBehaviour {
         yield return Application.RequestUserAuthorization(UserAuthorization.WebCam);
         if (Application.HasUserAuthorization(UserAuthorization.WebCam)) {
             WebCamDevice[] devices = WebCamTexture.devices;
+            if (devices.Length == 0) {
+                yield break;
+            }
             // Prefers the second device when there is more than one.
             if (devices.Length > 1) {
                 mWebCamName = devices[1].name;
@@ -151,9 +156,11 @@ public class LettersRecongnition : MonoBehaviour {
                 Thread.Sleep(200);
                 continue;
             }
-            mDetectCompleted = false;
-            AlgorithmInstance.DetectLetters(ref mTextureData[0], 640, 480, ref mDetectedLetters[0], ref mDetectedColors[0], 64);
-            mDetectCompleted = true;
+            lock (mDetectedLetters) {
+                mDetectCompleted = false;
+                AlgorithmInstance.DetectLetters(ref mTextureData[0], 640, 480, ref mDetectedLetters[0], ref mDetectedColors[0], 64);
+                mDetectCompleted = true;
+            }
             // Holding the frame for 200 ms limits detection to about five runs per second.
             Thread.Sleep(200);
             mTextureData = null;

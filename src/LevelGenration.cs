@@ -234,7 +234,7 @@ public class LevelGenration : MonoBehaviour
 		int floor = GetMoveToFloor();
 		// This is the number of whole floors between the current scroll offset and the target
 		// floor. Zero means no tween is made and the callback runs at once.
-		int deltaFloor = Mathf.FloorToInt(Mathf.Abs(floor * delta - Mathf.Abs(scrollContent.anchoredPosition.y)) / delta);
+		int deltaFloor = Mathf.FloorToInt(Mathf.Abs((floor - 1) * delta - Mathf.Abs(scrollContent.anchoredPosition.y)) / delta);
 		if (deltaFloor == 0)
 		{
 			if (moveDone != null)

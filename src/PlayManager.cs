@@ -392,15 +392,15 @@ public class PlayManager : MonoBehaviour
         IndentifiedLetterArray = new List<string>();
         WrongLimits = currentExercise.WrongLimit;
         WrongLetters = new List<string>();
-        // Without a time limit Time stays 0 and no Countdown is started.
+        // Without a time limit Time stays 0 and no Countdown runs; the previous exercise's is stopped.
         Time = currentExercise.LimitedTime ? currentExercise.Time : 0;
         isAchievementIncrease = true;
         // Penalties are buffered per exercise and only applied if it fails.
         subtractScoreBuff = new int[] { 0, 0, 0 };
 
+        StopCoroutine("Countdown");
         if (currentExercise.LimitedTime)
         {
-            StopCoroutine("Countdown");
             StartCoroutine("Countdown");
         }
         StopCoroutine("Detection");
@@ -497,10 +497,16 @@ public class PlayManager : MonoBehaviour
         while (true)
         {
             // Waits frame by frame while paused or before PlayPanel marks the exercise ready, so
-            // no time is lost then.
+            // no time is lost then; a second is taken only after it has passed in play.
             if (IsPause || !ExerciseReady)
             {
                 yield return null;
+                continue;
+            }
+
+            yield return new WaitForSeconds(1);
+            if (IsPause || !ExerciseReady)
+            {
                 continue;
             }
 
@@ -518,7 +524,6 @@ public class PlayManager : MonoBehaviour
                 ShowExerciseFailedAnim();
                 break;
             }
-            yield return new WaitForSeconds(1);
         }
     }
 

@@ -271,12 +271,16 @@ public class PlayPanel : YJPanel {
 	}
 
 	/// <summary>
-	/// Destroys every mistake slot and letter space but leaves the lists and maps as they are;
-	/// callers must replace them before use.
+	/// Destroys every mistake slot, its row and letter space but leaves the lists and maps as they
+	/// are; callers must replace them before use.
 	/// </summary>
 	void JustResetMissingAndSpace() {
 		for (int i = 0; i < availableMissings.Count; i++) {
 			Destroy(availableMissings[i].gameObject);
+		}
+
+		foreach (Transform line in missingArea) {
+			Destroy(line.gameObject);
 		}
 
 		foreach (KeyValuePair<string, Missing> missingPair in occupliedMissings) {
@@ -506,8 +510,9 @@ public class PlayPanel : YJPanel {
 			}
 			exerciseSpaces.Add(spaces[i]);
 		}
-		// done goes only to the last animation started; the random second-phase time means it is
-		// not always the last one to land.
+		// done runs when the last of the animations lands; their random second-phase times mean
+		// that is not always the last one started.
+		int landed = 0;
 		for (int i = 0; i < exerciseSpaces.Count; i++) {
 			Vector3 pos = CalculateFirstPointPos();
 			ScoreArea area = scoreArea;
@@ -516,7 +521,11 @@ public class PlayPanel : YJPanel {
 			if (PlayManager.Instance.IsTest || PlayManager.Instance.IsExtra) {
 				area = exerciseSpaces[i].Color == SpaceColor.Blue ? blueScoreArea : redScoreArea;
 			}
-			ShowExercisePassAnim(exerciseSpaces[i], pos, area, i == exerciseSpaces.Count - 1 ? done : null);
+			ShowExercisePassAnim(exerciseSpaces[i], pos, area, () => {
+				if (++landed == exerciseSpaces.Count && done != null) {
+					done();
+				}
+			});
 		}
 		// With no filled spaces no animation runs, so done is called here or the caller would wait
 		// forever.

@@ -77,18 +77,20 @@ public class SoundManager
         YJAudioManager.Instance.PlayOnce(string.Format("Sounds/{0}", "m0011.ogg"), 3);
     }
     /// <summary>
-    /// The loop starts 3 seconds later, and if StopBg runs before then, the callback finds loopGo
-    /// null and plays nothing.
+    /// The loop starts 3 seconds later on its own holder. A loop already playing or queued is kept,
+    /// and if StopBg runs before then, the callback finds another holder or none and plays nothing.
     /// </summary>
     public static void PlayBg()
     {
-        if (loopGo == null)
+        if (loopGo != null)
         {
-            loopGo = new GameObject();
+            return;
         }
+        loopGo = new GameObject();
+        GameObject holder = loopGo;
         YJScheduleManager.Instance.RunAfterTime(3.0f, delegate (object o)
         {
-            if (loopGo == null)
+            if (loopGo == null || loopGo != holder)
             {
                 return;
             }

@@ -68,6 +68,9 @@ public class WebCam : MonoBehaviour {
         yield return Application.RequestUserAuthorization(UserAuthorization.WebCam);
         if (Application.HasUserAuthorization(UserAuthorization.WebCam)) {
             WebCamDevice[] devices = WebCamTexture.devices;
+            if (devices.Length == 0) {
+                yield break;
+            }
             if (devices.Length > 1) {
                 mWebCamName = devices[1].name;
             } else {
@@ -91,9 +94,10 @@ public class WebCam : MonoBehaviour {
                 Thread.Sleep(200);
                 continue;
             }
-            // A frame of another size is kept rather than cleared, so the loop keeps waiting on
-            // it.
+            // A frame of another size (the camera's placeholder before its first real frame) is
+            // dropped, so Update fetches another.
             if (mTextureWidth != 640 || mTextureHeight != 480) {
+                mTextureData = null;
                 Thread.Sleep(200);
                 continue;
             }

@@ -72,6 +72,26 @@ public class DrawShareTests
     }
 
     [Fact]
+    public void AShareWhoseZipFailsUploadsNothingAndHidesItsPanel()
+    {
+        using (var s = Recorded())
+        {
+            var servers = Servers(s);
+            try
+            {
+                SelectionTablePanel.Instance.isActive = true;
+                File.Delete(DrawPanel.Instance.screenCapturer.original[1]);
+                s.Do("click SharePanel/Share", "wait 0.1");
+                Assert.Contains("UploadPanel", s.Show("DrawPanel/Content"));
+                Assert.True(s.WaitUntil(() => !s.Show("DrawPanel/Content").Contains("UploadPanel")));
+                Assert.False(Directory.Exists(Path.Combine(s.Dir, "uploads")));
+                Assert.DoesNotContain("shareToWechatTimeline", string.Join("\n", Engine.LogFrom(0)));
+            }
+            finally { servers.Stop(); }
+        }
+    }
+
+    [Fact]
     public void SavedVideosAreListedReplayedUploadedOnceAndDeletedAfterTheHostAgrees()
     {
         using (var s = Recorded())

@@ -78,6 +78,7 @@ public class EngineScriptTests
         {
             // A dark square (edges) and a faint one (below Canny's thresholds) on grey.
             var pic = Picture(200, 160, (x, y) => y < 40 || y >= 120 ? Gray(200) : x >= 20 && x < 80 ? Gray(30) : x >= 120 && x < 180 ? Gray(206) : Gray(200));
+            s.Do("click DO", "wait 0.1"); // no picture yet: the click only logs why
             Directory.CreateDirectory(Application.dataPath + "/Raw");
             File.WriteAllBytes(Application.dataPath + "/Raw/TestPic.jpg", pic.EncodeToJPG(100));
             Assert.Contains("gui button DO", s.Show());
@@ -131,10 +132,11 @@ public class EngineScriptTests
         var script = Get<WebCam>("WebCam");
         var camera = (WebCamTexture)Field(script, "mWebCamTexture");
         Assert.True(camera.isPlaying);
-        Assert.Equal(new[] { 640, 480 }, new[] { (int)Field(script, "mTextureWidth"), (int)Field(script, "mTextureHeight") });
         Assert.Matches("Canvas\n  Result text=\"\".*\n  WebcamImage.* texture=640x480", s.Show("Canvas"));
-        // Update hands the camera's frames to the worker, which marks each one done.
+        // Update hands the camera's frames to the worker, which drops the placeholder before the first real frame
+        // and marks each 640x480 one done.
         Until(s, () => (bool)Field(script, "mDetectCompleted"));
+        Assert.Equal(new[] { 640, 480 }, new[] { (int)Field(script, "mTextureWidth"), (int)Field(script, "mTextureHeight") });
         EndsWorker(s, script);
     }
 

@@ -240,9 +240,10 @@ public class FrameworkTests : IDisposable
         Engine.Run(0.75f);
         Assert.InRange(tips.GetComponentsInChildren<Text>()[0].color.a, 0.4f, 0.6f);
         Engine.Run(1f);
-        Assert.All(tips.GetComponentsInChildren<Text>(), t => Assert.Equal(0, t.color.a));
+        // faded tips leave the scene
+        Assert.Empty(tips.GetComponentsInChildren<Text>());
         tips.Show("t7");
-        Assert.Equal(new float[] { 160, 160, 120, 80, 40, 0, 0 }, Ys(tips));
+        Assert.Equal(new float[] { 0 }, Ys(tips));
     }
 
     [Fact]

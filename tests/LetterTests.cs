@@ -25,7 +25,7 @@ public class LetterTests : IDisposable
     {
         Assert.True(Vector3.Distance(Player.Find(button + "/Text").transform.position - new Vector3(5, 0, 0), Player.Find(Map + "Position").transform.position) < 0.01f);
     }
-    /// <summary>The mistake slots of each row (rows of earlier exercises stay behind, emptied).</summary>
+    /// <summary>The mistake slots of each row.</summary>
     static int[] Rows()
     {
         return Engine.AllObjects().Where(o => o.activeInHierarchy && o.name.StartsWith("Missing ") && o.transform.parent.name.StartsWith("Line "))
@@ -327,6 +327,36 @@ public class LetterTests : IDisposable
             Assert.True(On(Map + "Section_2/Level5") && !On("PlayPanel/Content"));
             s.Do("click " + Map + "Section_2/Level5", "click Go", "click PlayPanel/Content/Back", "click BackToChapter");
             Assert.True(On("ChapterSelection/Content") && !On("LevelSelection/Content") && !On("PlayPanel/Content"));
+        }
+    }
+
+    [Fact]
+    public void AnUntimedExerciseAfterATimedOneIsNotFailedByTheFormerClock()
+    {
+        using (var s = Start("PrimerIndex=5"))
+        {
+            DataStore.Instance.GetPrimer().Levels[4].ActualExercises[1].LimitedTime = false;
+            Enter(s, 5);
+            Type(s, "C");
+            Until(s, () => Pm.ExerciseReady && Pm.GetCurrentExercise().En == "bus");
+            s.Do("wait 3");
+            Assert.True(Pm.ExerciseReady);
+            Assert.DoesNotContain("Exercise failed", All);
+        }
+    }
+
+    [Fact]
+    public void TheCameraWorkerTakesFramesOnceTheCameraStreamsAndAgainWhenALevelIsEnteredOnceMore()
+    {
+        using (var s = Start())
+        {
+            Engine.Speed = 4; // the worker runs on the real clock
+            Enter(s, 1);
+            Until(s, () => All.Contains("Detect2"));
+            s.Do("click PlayPanel/Content/Back", "click BackToLevel", "wait 1");
+            int start = Engine.Log.Count;
+            s.Do("click " + Map + "Section_2/Level1", "click Go");
+            Until(s, () => Engine.LogFrom(start).Any(l => l.Contains("Detect2")));
         }
     }
 

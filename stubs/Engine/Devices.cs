@@ -1,5 +1,6 @@
 // Part of the Unity engine stand-in: the devices and the host around the game. WebCamTexture (one camera, 640x480
-// frames from the picture the setting cameraImage names, else a moving pattern), the Android host
+// frames from the picture the setting cameraImage names, else a moving pattern; like a real camera, a 16x16
+// placeholder until its first frame arrives two frames after the first Play), the Android host
 // (AndroidJavaClass/Object: prints each call; answers checkActiveStatus with NotActived, as an unpaid device does),
 // WWW/WWWForm doing real HTTP, AudioSource (logs what plays) and Animator (bools; states as the prefab names them).
 using System;
@@ -24,16 +25,18 @@ namespace UnityEngine
         static Color32[] picture;
         static string pictureFile;
         bool playing;
+        int firstFrame = -1;
 
         public WebCamTexture() { }
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) { }
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) { }
 
         public static WebCamDevice[] devices { get { return new[] { new WebCamDevice { name = "Camera" } }; } }
-        public override int width { get { return playing ? 640 : 16; } }
-        public override int height { get { return playing ? 480 : 16; } }
+        bool streaming { get { return playing && Engine.Frame >= firstFrame; } }
+        public override int width { get { return streaming ? 640 : 16; } }
+        public override int height { get { return streaming ? 480 : 16; } }
         public bool isPlaying { get { return playing; } }
-        public void Play() { playing = true; Engine.Write("[camera] play"); }
+        public void Play() { if (firstFrame < 0) firstFrame = Engine.Frame + 2; playing = true; Engine.Write("[camera] play"); }
         public void Pause() { playing = false; Engine.Write("[camera] pause"); }
         public void Stop() { playing = false; Engine.Write("[camera] stop"); }
 
@@ -41,6 +44,7 @@ namespace UnityEngine
         public Color32[] GetPixels32()
         {
             if (!playing) return new Color32[0];
+            if (!streaming) return new Color32[16 * 16];
             string file = Settings.GetPath("cameraImage");
             if (file != "")
             {
