@@ -110,7 +110,7 @@ public class DrawPanel : YJPanel {
 		rawImage = content.Find ("RawImage").GetComponent<RawImage> ();
 		finalImage = content.Find ("FinalImage").GetComponent<RawImage> ();
 
-		drawContent = content.Find ("DrawContent") as Transform;
+		drawContent = content.Find ("DrawContent");
 		drawCanvasLine = content.Find ("DrawContent/DrawContainer/DrawCanvasLine").GetComponent<Image>();
 		drawCanvasColor = content.Find ("DrawContent/DrawContainer/DrawCanvasColor").GetComponent<Image>();
 

@@ -103,7 +103,7 @@ public class Level {
 		}
 		// Floors, so with TotalScore 14 and RequireScore 0.75 the product 10.5 gives PassScore 10.
 		// Needs ActualExercises filled by CalculateActualExercise first.
-		PassScore = (int)UnityEngine.Mathf.FloorToInt(TotalScore * RequireScore);
+		PassScore = UnityEngine.Mathf.FloorToInt(TotalScore * RequireScore);
 	}
 	/// <summary>
 	/// Orders the actual exercises.

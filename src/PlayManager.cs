@@ -314,12 +314,12 @@ public class PlayManager : MonoBehaviour
         RemainExercises = level.ActualExercises.Count;
         currentExerciseIndex = 0;
 
-        AppendExerciseResources(level.ActualExercises, new System.Action(() =>
+        AppendExerciseResources(level.ActualExercises, () =>
         {
             SoundManager.PlayStartLevelSound();
             StartNomrlExercise();
             LoadingPanel.LoadingDone();
-        }));
+        });
     }
 
     private void StartAdvanceLevel()
@@ -330,12 +330,12 @@ public class PlayManager : MonoBehaviour
         RemainExercises = level.ActualExercises.Count;
         currentExerciseIndex = 0;
 
-        AppendExerciseResources(level.ActualExercises, new System.Action(() =>
+        AppendExerciseResources(level.ActualExercises, () =>
         {
             SoundManager.PlayStartLevelSound();
             StartNomrlExercise();
             LoadingPanel.LoadingDone();
-        }));
+        });
     }
 
     private void StartPrimerTest()
@@ -343,12 +343,12 @@ public class PlayManager : MonoBehaviour
         testExercises = DataStore.Instance.GetPrimerTest();
         ListUtil.Shuffle(testExercises);
         currentExerciseIndex = 0;
-        AppendExerciseResources(testExercises, new System.Action(() =>
+        AppendExerciseResources(testExercises, () =>
         {
             SoundManager.PlayStartLevelSound();
             StartTestExercise();
             LoadingPanel.LoadingDone();
-        }));
+        });
     }
 
     private void StartTestExercise()
@@ -365,12 +365,12 @@ public class PlayManager : MonoBehaviour
         testExercises = isHardTest ? DataStore.Instance.GetAdvanceHardTest() : DataStore.Instance.GetAdvanceNormalTest();
         ListUtil.Shuffle(testExercises);
         currentExerciseIndex = 0;
-        AppendExerciseResources(testExercises, new System.Action(() =>
+        AppendExerciseResources(testExercises, () =>
         {
             SoundManager.PlayStartLevelSound();
             StartTestExercise();
             LoadingPanel.LoadingDone();
-        }));
+        });
     }
 
     private void StartNomrlExercise()
@@ -567,8 +567,7 @@ public class PlayManager : MonoBehaviour
 
     private bool DetectLetterOnly()
     {
-        var completed = LetterDetection.Instance.DetectCompleted && LetterDetection.Instance.Letter != null;
-        return completed;
+        return LetterDetection.Instance.DetectCompleted && LetterDetection.Instance.Letter != null;
     }
 
     private void Detected(string key, int color)

@@ -32,7 +32,7 @@ public class YQAssetManager : MonoBehaviour {
 		Vector3 temPos = drawContentUI.GetComponent<RectTransform>().anchoredPosition3D;
 		// The anchored position is read from the prefab and applied again after SetParent, because
 		// reparenting keeps the world position and would shift the clone.
-		GameObject drawContainer = GameObject.Instantiate(drawContentUI) as GameObject;
+		GameObject drawContainer = GameObject.Instantiate(drawContentUI);
 		drawContainer.transform.SetParent(transform.FindChild("Normal/DrawPanel/Content/DrawContent"));
 
 		drawContainer.transform.localScale = drawContentUI.transform.localScale;
