@@ -21,8 +21,8 @@ public class BubbleTips : YJPanel {
 
     public void Show(string msg, Color col)
     {
-        Transform tamplate = transform.FindChild ("Template");
-        GameObject go = UnityEngine.Object.Instantiate (tamplate.gameObject);
+        Transform template = transform.FindChild ("Template");
+        GameObject go = UnityEngine.Object.Instantiate (template.gameObject);
         go.transform.SetParent (transform, false);
         go.SetActive (true);
 
@@ -34,10 +34,10 @@ public class BubbleTips : YJPanel {
         if (texts.Count >= MAX_TIPS_COUNT) {
             texts.RemoveAt (0);
         }
-        foreach (var i in texts) {
-            Vector3 pos = i.localPosition;
-            Vector3 newPos = new Vector3 (pos.x, pos.y + i.rect.height, pos.z);
-            i.localPosition = newPos;
+        foreach (var tip in texts) {
+            Vector3 pos = tip.localPosition;
+            Vector3 newPos = new Vector3 (pos.x, pos.y + tip.rect.height, pos.z);
+            tip.localPosition = newPos;
         }
         texts.Add (tx.rectTransform);
 

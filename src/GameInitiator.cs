@@ -88,46 +88,46 @@ public class GameInitiator : MonoBehaviour
 
     void InitDrawPanel()
     {
-        YJPanel.CreateNormalPanel("UI/Panels/DrawPanel.prefab", (obj, arg1) =>
+        YJPanel.CreateNormalPanel("UI/Panels/DrawPanel.prefab", (go, args) =>
             {
-                obj.name = "DrawPanel";       
-                panels.Add(obj.GetComponent<YJPanel>());
+                go.name = "DrawPanel";       
+                panels.Add(go.GetComponent<YJPanel>());
             }, null);
     }
 
     void InitSelectionTablePanel()
     {
-        YJPanel.CreateNormalPanel("UI/Panels/SelectionTable.prefab", (obj, arg1) =>
+        YJPanel.CreateNormalPanel("UI/Panels/SelectionTable.prefab", (go, args) =>
             {
-                obj.name = "SelectionTable"; 
-                panels.Add(obj.GetComponent<YJPanel>());
+                go.name = "SelectionTable"; 
+                panels.Add(go.GetComponent<YJPanel>());
             }, null);
     }
 
     void InitChapterSelection()
     {
-        YJPanel.CreateNormalPanel("UI/Panels/ChapterSelection.prefab", (obj, arg1) =>
+        YJPanel.CreateNormalPanel("UI/Panels/ChapterSelection.prefab", (go, args) =>
             {
-                obj.name = "ChapterSelection"; 
-                panels.Add(obj.GetComponent<YJPanel>());
+                go.name = "ChapterSelection"; 
+                panels.Add(go.GetComponent<YJPanel>());
             }, null);
     }
 
     void InitLevelSelection()
     {
-        YJPanel.CreateNormalPanel("UI/Panels/LevelSelection.prefab", (obj, arg1) =>
+        YJPanel.CreateNormalPanel("UI/Panels/LevelSelection.prefab", (go, args) =>
             {
-                obj.name = "LevelSelection"; 
-                panels.Add(obj.GetComponent<YJPanel>());
+                go.name = "LevelSelection"; 
+                panels.Add(go.GetComponent<YJPanel>());
             }, null);
     }
 
     void InitPlayPanel()
     {
-        YJPanel.CreateNormalPanel("UI/Panels/PlayPanel.prefab", (obj, arg1) =>
+        YJPanel.CreateNormalPanel("UI/Panels/PlayPanel.prefab", (go, args) =>
             {
-                obj.name = "PlayPanel";     
-                panels.Add(obj.GetComponent<YJPanel>());
+                go.name = "PlayPanel";     
+                panels.Add(go.GetComponent<YJPanel>());
             }, null);
     }
 

@@ -435,12 +435,12 @@ public class PlayManager : MonoBehaviour
         PlayPanel.Instance.StartExercise(currentExercise);
     }
 
-    private void AppendExerciseResources(List<Exercise> exercises, System.Action startPrimerExercise)
+    private void AppendExerciseResources(List<Exercise> exercises, System.Action done)
     {
-        StartCoroutine(AppendExerciseRotine(exercises, startPrimerExercise));
+        StartCoroutine(AppendExerciseRotine(exercises, done));
     }
 
-    IEnumerator AppendExerciseRotine(List<Exercise> exercises, System.Action startPrimerExercise)
+    IEnumerator AppendExerciseRotine(List<Exercise> exercises, System.Action done)
     {
         for (int i = 0; i < exercises.Count; ++i)
         {
@@ -477,9 +477,9 @@ public class PlayManager : MonoBehaviour
             }
         }
 
-        if (startPrimerExercise != null)
+        if (done != null)
         {
-            startPrimerExercise();
+            done();
         }
     }
 

@@ -728,8 +728,8 @@ public class PlayPanel : YJPanel {
 		animObjectController.SetContent(color, letter);
 		RectTransform animObjectRect = animObject.GetComponent<RectTransform>();
 
-		float phase1Speed = 0.8f;
-		float phase2Speed = 0.8f;
+		float phase1Time = 0.8f;
+		float phase2Time = 0.8f;
 		animObjectRect.position = anchorBottom.position;
 		animObjectRect.localScale = Vector3.zero;
 		// The true argument also picks up inactive children, so images turned on later fade too.
@@ -740,11 +740,11 @@ public class PlayPanel : YJPanel {
 		}
 		animObjectRect.gameObject.SetActive(true);
 		foreach (Image image in allImages) {
-			LeanTween.alpha(image.GetComponent<RectTransform>(), 1f, phase1Speed);
+			LeanTween.alpha(image.GetComponent<RectTransform>(), 1f, phase1Time);
 		}
-		LeanTween.scale(animObjectRect, new Vector3(2f, 2f, 1f), phase1Speed);
+		LeanTween.scale(animObjectRect, new Vector3(2f, 2f, 1f), phase1Time);
 		SoundManager.PlayReconitionSound();
-		LeanTween.move(animObjectRect, anchorCenter.anchoredPosition, phase1Speed).setEase(LeanTweenType.easeOutBack).onComplete = () => {
+		LeanTween.move(animObjectRect, anchorCenter.anchoredPosition, phase1Time).setEase(LeanTweenType.easeOutBack).onComplete = () => {
 			// A slot destroyed during phase one (for example by a new exercise) ends the animation
 			// here, and done is not called.
 			if (miss == null) {
@@ -752,12 +752,12 @@ public class PlayPanel : YJPanel {
 				return;
 			}
 			foreach (Image image in allImages) {
-				LeanTween.alpha(image.GetComponent<RectTransform>(), 0.2f, phase2Speed);
+				LeanTween.alpha(image.GetComponent<RectTransform>(), 0.2f, phase2Time);
 			}
-			LeanTween.scale(animObjectRect, Vector3.one, phase2Speed);
+			LeanTween.scale(animObjectRect, Vector3.one, phase2Time);
 			LTBezierPath path = new LTBezierPath(CalculateBezierPoints(anchorCenter.position, miss.GetComponent<RectTransform>().position));
 			SoundManager.PlayReconitionWrongSound();
-			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Speed).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
+			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Time).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
 				// Colour 0 is red, 1 is blue; any other value only highlights.
 				if (color == 0) {
 					miss.TurnRed(letter);
@@ -788,8 +788,8 @@ public class PlayPanel : YJPanel {
 		animObjectController.SetContent(color, letter);
 		RectTransform animObjectRect = animObject.GetComponent<RectTransform>();
 
-		float phase1Speed = 0.8f;
-		float phase2Speed = 0.8f;
+		float phase1Time = 0.8f;
+		float phase2Time = 0.8f;
 		animObjectRect.position = anchorBottom.position;
 		animObjectRect.localScale = Vector3.zero;
 		Image[] allImages = animObjectRect.GetComponentsInChildren<Image>(true);
@@ -798,23 +798,23 @@ public class PlayPanel : YJPanel {
 		}
 		animObjectRect.gameObject.SetActive(true);
 		foreach (Image image in allImages) {
-			LeanTween.alpha(image.GetComponent<RectTransform>(), 1f, phase1Speed);
+			LeanTween.alpha(image.GetComponent<RectTransform>(), 1f, phase1Time);
 		}
-		LeanTween.scale(animObjectRect, new Vector3(1.5f, 1.5f, 1f), phase1Speed);
+		LeanTween.scale(animObjectRect, new Vector3(1.5f, 1.5f, 1f), phase1Time);
 		SoundManager.PlayReconitionSound();
-		LeanTween.move(animObjectRect, anchorCenter.anchoredPosition, phase1Speed).setEase(LeanTweenType.easeOutBack).onComplete = () => {
+		LeanTween.move(animObjectRect, anchorCenter.anchoredPosition, phase1Time).setEase(LeanTweenType.easeOutBack).onComplete = () => {
 			// A space destroyed during phase one ends the animation here without calling done.
 			if (space == null) {
 				Destroy(animObject.gameObject);
 				return;
 			}
 			foreach (Image image in allImages) {
-				LeanTween.alpha(image.GetComponent<RectTransform>(), 0.5f, phase2Speed);
+				LeanTween.alpha(image.GetComponent<RectTransform>(), 0.5f, phase2Time);
 			}
-			LeanTween.scale(animObjectRect, Vector3.one, phase2Speed);
+			LeanTween.scale(animObjectRect, Vector3.one, phase2Time);
 			LTBezierPath path = new LTBezierPath(CalculateBezierPoints(anchorCenter.position, space.GetComponent<RectTransform>().position));
 			SoundManager.PlayReconitionRightSound();
-			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Speed).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
+			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Time).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
 				if (color == 0) {
 					space.TurnRed();
 				} else if (color == 1) {
@@ -844,25 +844,25 @@ public class PlayPanel : YJPanel {
 		animObjectController.SetContent(s.Color, 2);
 		RectTransform animObjectRect = animObject.GetComponent<RectTransform>();
 
-		float phase1Speed = 0.8f;
+		float phase1Time = 0.8f;
 		// A random second-phase time spreads the landings so the score ticks up one by one.
-		float phase2Speed = Random.Range(.5f, .8f);
+		float phase2Time = Random.Range(.5f, .8f);
 		Image[] allImages = animObject.GetComponentsInChildren<Image>(true);
 		Text[] allTexts = animObject.GetComponentsInChildren<Text>(true);
 		animObjectRect.position = s.GetComponent<RectTransform>().position;
 		animObject.gameObject.SetActive(true);
 		s.TurnYellow();
 		
-		LeanTween.move(animObjectRect, firstPos, phase1Speed).setEase(LeanTweenType.easeOutBack).onComplete = () => {
+		LeanTween.move(animObjectRect, firstPos, phase1Time).setEase(LeanTweenType.easeOutBack).onComplete = () => {
 			LTBezierPath path = new LTBezierPath(CalculateBezierPoints(animObjectRect.position, lastArea.GetComponent<RectTransform>().position));
 			foreach (Image image in allImages) {
-				LeanTween.alpha(image.GetComponent<RectTransform>(), .5f, phase2Speed);
+				LeanTween.alpha(image.GetComponent<RectTransform>(), .5f, phase2Time);
 			}
 			foreach (Text text in allTexts) {
-				LeanTween.alpha(text.GetComponent<RectTransform>(), .5f, phase2Speed);
+				LeanTween.alpha(text.GetComponent<RectTransform>(), .5f, phase2Time);
 			}
-			LeanTween.scale(animObjectRect.gameObject, new Vector3(.5f, .5f, .5f), phase2Speed);
-			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Speed).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
+			LeanTween.scale(animObjectRect.gameObject, new Vector3(.5f, .5f, .5f), phase2Time);
+			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Time).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
                 Destroy(animObject.gameObject);
                 lastArea.AddScore(2);
                 lastArea.Highlight();
@@ -886,24 +886,24 @@ public class PlayPanel : YJPanel {
 		animObjectController.SetContent(miss.Color, 1);
 		RectTransform animObjectRect = animObject.GetComponent<RectTransform>();
 
-		float phase1Speed = 0.8f;
-		float phase2Speed = Random.Range(.5f, .8f);
+		float phase1Time = 0.8f;
+		float phase2Time = Random.Range(.5f, .8f);
 		Image[] allImages = animObject.GetComponentsInChildren<Image>(true);
 		Text[] allTexts = animObject.GetComponentsInChildren<Text>(true);
 		animObjectRect.position = miss.GetComponent<RectTransform>().position;
 		animObject.gameObject.SetActive(true);
 		miss.TurnOrigin();
 
-		LeanTween.move(animObjectRect, firstPos, phase1Speed).setEase(LeanTweenType.easeOutBack).onComplete = () => {
+		LeanTween.move(animObjectRect, firstPos, phase1Time).setEase(LeanTweenType.easeOutBack).onComplete = () => {
 			LTBezierPath path = new LTBezierPath(CalculateBezierPoints(animObjectRect.position, lastArea.GetComponent<RectTransform>().position));
 			foreach (Image image in allImages) {
-				LeanTween.alpha(image.GetComponent<RectTransform>(), .5f, phase2Speed);
+				LeanTween.alpha(image.GetComponent<RectTransform>(), .5f, phase2Time);
 			}
 			foreach (Text text in allTexts) {
-				LeanTween.alpha(text.GetComponent<RectTransform>(), .5f, phase2Speed);
+				LeanTween.alpha(text.GetComponent<RectTransform>(), .5f, phase2Time);
 			}
-			LeanTween.scale(animObjectRect.gameObject, new Vector3(.5f, .5f, .5f), phase2Speed);
-			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Speed).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
+			LeanTween.scale(animObjectRect.gameObject, new Vector3(.5f, .5f, .5f), phase2Time);
+			LeanTween.move(animObjectRect.gameObject, path.pts, phase2Time).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
                 Destroy(animObject.gameObject);
 				lastArea.AddScore(-1);
                 lastArea.Highlight();
@@ -930,19 +930,19 @@ public class PlayPanel : YJPanel {
 
 		Image[] allImages = animObject.GetComponentsInChildren<Image>(true);
 		Text[] allTexts = animObject.GetComponentsInChildren<Text>(true);
-		float phase2Speed = Random.Range(1f, 1.2f);
+		float phase2Time = Random.Range(1f, 1.2f);
 		animObjectRect.position = startPos;
 		animObject.gameObject.SetActive(true);
 
 		LTBezierPath path = new LTBezierPath(CalculateBezierPoints(animObjectRect.position, scoreArea.GetComponent<RectTransform>().position));
 		foreach (Image image in allImages) {
-			LeanTween.alpha(image.GetComponent<RectTransform>(), .5f, phase2Speed);
+			LeanTween.alpha(image.GetComponent<RectTransform>(), .5f, phase2Time);
 		}
 		foreach (Text text in allTexts) {
-			LeanTween.alpha(text.GetComponent<RectTransform>(), .5f, phase2Speed);
+			LeanTween.alpha(text.GetComponent<RectTransform>(), .5f, phase2Time);
 		}
-		LeanTween.scale(animObjectRect.gameObject, new Vector3(.5f, .5f, .5f), phase2Speed);
-		LeanTween.move(animObjectRect.gameObject, path.pts, phase2Speed).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
+		LeanTween.scale(animObjectRect.gameObject, new Vector3(.5f, .5f, .5f), phase2Time);
+		LeanTween.move(animObjectRect.gameObject, path.pts, phase2Time).setDelay(0.1f).setEase(LeanTweenType.easeInOutQuad).onComplete = () => {
 			Destroy(animObject.gameObject);
 			scoreArea.AddScore(score);
 			scoreArea.Highlight();

@@ -64,19 +64,19 @@ public class ScoreArea : MonoBehaviour
             rect = GetComponent<RectTransform>();
         }
         // The running total lives only in the Text, so the label must always hold a plain integer.
-        var s1 = Convert.ToInt32(score.text);
-        var s2 = s1 + s;
-        score.text = s2.ToString();
-        var d = Mathf.Abs(Top - Bottom);
+        var oldScore = Convert.ToInt32(score.text);
+        var newScore = oldScore + s;
+        score.text = newScore.ToString();
+        var range = Mathf.Abs(Top - Bottom);
         float offset = 0;
         // Test and extra modes have no level total and use a fixed target of 100 instead.
         if (!PlayManager.Instance.IsTest && !PlayManager.Instance.IsExtra)
         {
-            offset = s2 * 1.0f / PlayManager.Instance.GetCurrentLevel().TotalScore;
+            offset = newScore * 1.0f / PlayManager.Instance.GetCurrentLevel().TotalScore;
         }
         else
         {
-            offset = s2 * 1.0f / 100;
+            offset = newScore * 1.0f / 100;
         }
 
         // Clamped to 0..1 so a score past the target or below zero keeps the bar inside
@@ -89,7 +89,7 @@ public class ScoreArea : MonoBehaviour
         {
             offset = 0;
         }
-        var y = Bottom + d * offset;
+        var y = Bottom + range * offset;
 
         // Cancels the previous tween first, otherwise two moves would fight over the same
         // position.

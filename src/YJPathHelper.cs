@@ -25,8 +25,8 @@ public static class YJPathHelper
     public static Transform FindChild(Transform parent, string name)
     {
         // Includes the parent itself and inactive descendants; the first match wins.
-        Transform[] komponents = parent.GetComponentsInChildren<Transform>(true);
-        foreach (Transform t in komponents)
+        Transform[] transforms = parent.GetComponentsInChildren<Transform>(true);
+        foreach (Transform t in transforms)
         {
             if (t.name == name)
             {
