@@ -38,7 +38,7 @@ public class ConfirmPanel : MonoBehaviour
                 // An out-of-range index throws here and is only logged, so the panel stays hidden.
                 level = DataStore.Instance.GetPrimer().Levels[index];
             }
-            // Any other type leaves level null, so line 43 throws and the panel is not shown.
+            // Any other type leaves level null, so the description below throws and the panel is not shown.
             if (type == LevelType.Advance)
             {
                 level = DataStore.Instance.GetAdvance().Levels[index];

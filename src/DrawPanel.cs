@@ -170,8 +170,8 @@ public class DrawPanel : YJPanel {
 		finalCancel.onClick.AddListener (OnFinalCancel);
 
 		screenCapturer = new ScreenCapturer();
-		// -1 stops the screen from dimming or sleeping during a drawing session.
-		Screen.sleepTimeout = -1;
+		// The screen does not dim or sleep during a drawing session.
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		Hide ();
 		Progress = 1;
 		Inited = true;

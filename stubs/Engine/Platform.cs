@@ -32,6 +32,11 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; }
     }
 
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
+
     public static class Time
     {
         public static float deltaTime { get { return Engine.DeltaTime; } }
