@@ -10,7 +10,7 @@ using SimpleJSON;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>Save, share, saved videos and activation in the tracing app, from the program's start (jobs 7-9, 11).</summary>
+/// <summary>Save, share, saved videos and activation in the tracing app, from the program's start.</summary>
 public class DrawShareTests
 {
     static Session Recorded()

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>The tracing app's drawing session, run from the program's start (jobs 2-6, 10, 12).</summary>
+/// <summary>The tracing app's drawing session, run from the program's start.</summary>
 public class DrawTests
 {
     static string Title(Session s) { return Regex.Match(s.Show("SelectionTable/Content/Title"), "text=\"([^\"]*)\"").Groups[1].Value; }

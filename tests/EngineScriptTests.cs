@@ -1,4 +1,4 @@
-// Jobs 18-23: each engine script in its own scene, started as its program starts; then the rules they rest on.
+// Each engine script in its own scene, started as its program starts; then the rules they rest on.
 using System;
 using System.Drawing;
 using System.IO;
@@ -72,7 +72,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Job18_DoFindsTheEdgesOfTestPicAndSaveWritesThePlane()
+    public void DoFindsTheEdgesOfTestPicAndSaveWritesThePlane()
     {
         using (var s = new Session("edges", 0.5f))
         {
@@ -96,7 +96,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Job19_CameraFramesAreCorrectedTo480x680OnThePlane()
+    public void CameraFramesAreCorrectedTo480x680OnThePlane()
     {
         var s = new Session("affine", 0.5f);
         var script = Get<ImageAffineCorrection>("ImageAffineCorrection");
@@ -113,7 +113,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Job20_TheOverlayShowsTheRedAndBlueLettersTheCameraSees()
+    public void TheOverlayShowsTheRedAndBlueLettersTheCameraSees()
     {
         using (var s = new Session("recognition", 0.5f))
         {
@@ -126,7 +126,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Job21_TheCameraRunsAndTheWorkerTakes640x480Frames()
+    public void TheCameraRunsAndTheWorkerTakes640x480Frames()
     {
         var s = new Session("webcam", 0.5f);
         var script = Get<WebCam>("WebCam");
@@ -141,7 +141,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Job22_TheExampleTweensMoveRotateScaleAndFade()
+    public void TheExampleTweensMoveRotateScaleAndFade()
     {
         using (var s = new Session("tween-ui", 0.5f))
         {
@@ -165,7 +165,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Job23_ScenesSwitchResidentsStayAndPanelScriptsDoTheirPart()
+    public void ScenesSwitchResidentsStayAndPanelScriptsDoTheirPart()
     {
         using (var s = new Session("letters"))
         {
@@ -198,7 +198,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Rules_PerspectiveCornersEdgeThresholdsAndLetterCodes()
+    public void PerspectiveCornersEdgeThresholdsAndLetterCodes()
     {
         // The scripts' four corner pairs: each corner and the diagonals' crossing (a perspective, not affine, map).
         AlgorithmInstance.SetFilpImage(0);
@@ -235,7 +235,7 @@ public class EngineScriptTests
     }
 
     [Fact]
-    public void Rules_TweenEndsDelaysRepeatsAndCancel()
+    public void TweenEndsDelaysRepeatsAndCancel()
     {
         using (var s = new Session("tween-rigidbody", 0.5f))
         {

@@ -7,7 +7,7 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The letter-card game from the program's start (jobs 13-17), then the rules they rest on.</summary>
+/// <summary>The letter-card game from the program's start, then the rules it rests on.</summary>
 public class LetterTests : IDisposable
 {
     const string Content = "Primer_Foreground/ScrollRect/ScrollContent", Map = Content + "/";
@@ -58,7 +58,7 @@ public class LetterTests : IDisposable
     /// <summary>One floor of the Primer map: its scroll room (content less the 1920 view) over 6 floors (17 levels, 3 a floor).</summary>
     static float Floor() { return (Player.Find(Content).GetComponent<RectTransform>().sizeDelta.y - 1920) / 6; }
 
-    // ---- the jobs, from the program's start ----
+    // ---- from the program's start ----
 
     [Fact]
     public void ChaptersOpenMapsOfLevelSectionsColouredByProgressWithParallaxAndAClampedScroll()
@@ -170,7 +170,7 @@ public class LetterTests : IDisposable
         }
     }
 
-    // ---- the rules the jobs rest on ----
+    // ---- the rules the game rests on ----
 
     [Fact]
     public void AnExercisesScoreAndHiddenLettersFollowItsMode()
