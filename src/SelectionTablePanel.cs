@@ -85,7 +85,7 @@ public class SelectionTablePanel : YJPanel
         if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor) {
             if (Input.GetKeyDown (KeyCode.L)) {
                 Texture2D texture2d = Resources.Load ("lanmenix_logo", typeof(Texture2D)) as Texture2D;
-                StartCoroutine (PickImageFinished1 (texture2d));
+                StartCoroutine (PickEditorImageFinished (texture2d));
             }
         }
     }
@@ -322,7 +322,7 @@ public class SelectionTablePanel : YJPanel
     /// Mirrors PickImageFinished for the editor test path, closing the webcam first and setting the
     /// flag that later reopens it.
     /// </summary>
-    private IEnumerator PickImageFinished1(Texture2D _image)
+    private IEnumerator PickEditorImageFinished(Texture2D _image)
     {
         DrawPanel.Instance.processingPanel.gameObject.SetActive(true);
         DrawPanel.Instance.CloseWebCam ();
